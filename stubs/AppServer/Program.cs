@@ -156,8 +156,8 @@ namespace AppServer
 
         public void AsignaEmpresa(object[] pDataIN)
         {
-            company = pDataIN[0];
             Print("AsignaEmpresa", pDataIN);
+            company = pDataIN[0];
         }
 
         public int EjecutarSQL(object[] pDataIN, out object[] pDataOUT, out string pStError)
