@@ -18,8 +18,8 @@ namespace KNmPefnaBD
     public class KNmPefna : IKNmPefna, IAppServer, IDisposable
     {
         /// <summary>
-        /// Replaced on every Set_Appserver or reconnect. The old channel is not closed here; only
-        /// Dispose closes or aborts the current one.
+        /// Replaced on every Set_Appserver or reconnect, which aborts the old channel. Dispose closes
+        /// or aborts the current one.
         /// </summary>
         private ServiceReference.IKNmPefnaWCF com;
         /// <summary>
@@ -36,9 +36,10 @@ namespace KNmPefnaBD
         private string g_valueA;
         private string g_valueB;
         /// <summary>
-        /// On a communication error or timeout it reconnects and retries once, and a second failure
-        /// reaches COM as an unmapped exception. A service that processed the delta before the
-        /// connection dropped may apply it twice.
+        /// On a communication error it reconnects and retries once, and a second failure reaches COM
+        /// as an unmapped exception. A service that processed the delta before the connection
+        /// dropped may apply it twice. A timeout reconnects and is reported without sending the delta
+        /// again.
         /// </summary>
         public object AS_ApplyUpdates(string ProviderName, object Delta, int MaxErrors, out int ErrorCount,
           ref object OwnerData)
@@ -71,16 +72,12 @@ namespace KNmPefnaBD
 
                 return result;
             }
-            catch (TimeoutException)
+            catch (TimeoutException aex)
             {
+                // The service may have applied the delta before the reply timed out, so the session
+                // is renewed and the delta is not sent again.
                 InicializaServer();
-                object result = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                if (result == null)
-                {
-                    return DBNull.Value;
-                }
-
-                return result;
+                throw new COMException(aex.GetType().FullName + Message);
             }
             catch (System.Exception ex)
             {
@@ -520,7 +517,7 @@ namespace KNmPefnaBD
         }
 
         /// <summary>
-        /// This repeats the cast inside each retry path, so an invalid input fails before the
+        /// This repeats the cast inside the retry path, so an invalid input fails before the
         /// service is called again.
         /// </summary>
         public int EjecutarSQL(object pDataIN, out object pDataOUT, out string pStError)
@@ -548,14 +545,12 @@ namespace KNmPefnaBD
                 pDataOUT = pArrDataOUT;
                 return intResultado;
             }
-            catch (TimeoutException)
+            catch (TimeoutException aex)
             {
+                // The statement may have run before the reply timed out, so the session is renewed
+                // and the statement is not run again.
                 InicializaServer();
-                object[] pArrDataIN = (object[])pDataIN;
-                object[] pArrDataOUT;
-                int intResultado = com.EjecutarSQL(pArrDataIN, out pArrDataOUT, out pStError);
-                pDataOUT = pArrDataOUT;
-                return intResultado;
+                throw new COMException(aex.GetType().FullName + "  " + Message);
             }
             catch (System.Exception ex)
             {
@@ -588,7 +583,11 @@ namespace KNmPefnaBD
         {
             g_valueA = valueA;
             g_valueB = valueB;
-            // Each call builds a new wrapper and channel. Any previous channel is left open.
+            // Each call builds a new wrapper and channel. Any previous channel is aborted first.
+            if (com != null)
+            {
+                ((IClientChannel)com).Abort();
+            }
             com = new ServiceWrapper<ServiceReference.IKNmPefnaWCF>(valueA, valueB).Channel;
         }
         private void OnChannelFaulted(object sender, EventArgs e)

@@ -16,8 +16,15 @@ namespace AppServer
     {
         private static readonly Dictionary<string, List<object[]>> records = new Dictionary<string, List<object[]>>();
         private static readonly Dictionary<string, object[]> lastParams = new Dictionary<string, object[]>();
+        /// <summary>Milliseconds that the next AS_ApplyUpdates or EjecutarSQL waits after its work, before replying.</summary>
+        public static int NextReplyDelay;
         private string user;
         private object company;
+
+        private static void DelayReply()
+        {
+            Thread.Sleep(Interlocked.Exchange(ref NextReplyDelay, 0));
+        }
 
         private void CheckLogin()
         {
@@ -52,6 +59,7 @@ namespace AppServer
                 Provider(ProviderName).AddRange(((object[])Delta).Cast<object[]>());
             }
             ErrorCount = 0;
+            DelayReply();
             return null;
         }
 
@@ -171,6 +179,7 @@ namespace AppServer
                 return 1;
             }
             pDataOUT = pDataIN;
+            DelayReply();
             return 0;
         }
     }

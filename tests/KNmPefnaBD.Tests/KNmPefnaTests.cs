@@ -1,6 +1,7 @@
 using System;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Runtime.InteropServices;
 using System.ServiceModel;
 using Xunit;
@@ -42,6 +43,14 @@ namespace KNmPefnaBD.Tests
             object dataOut;
             string error;
             Assert.Equal(0, Login("clave", out dataOut, out error));
+        }
+
+        /// <summary>Makes the stand-in answer the next AS_ApplyUpdates or EjecutarSQL after the client has given up.</summary>
+        private void DelayNextReplyPastTheTimeout()
+        {
+            var channel = (IContextChannel)typeof(KNmPefna).GetField("com", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(client);
+            channel.OperationTimeout = TimeSpan.FromSeconds(1);
+            AppServer.KNmPefnaService.NextReplyDelay = 2000;
         }
 
         private void RestartServer()
@@ -96,6 +105,11 @@ namespace KNmPefnaBD.Tests
             client.AS_GetRecords("apply", 1, out count, 0, "", ref parameters, ref owner);
             Assert.Equal(1, count);
             Assert.Equal(new object[] { "" }, client.AS_GetParams("apply", ref owner));
+
+            DelayNextReplyPastTheTimeout();
+            Assert.Throws<COMException>(() => client.AS_ApplyUpdates("apply", new object[] { new object[] { 3, "tres" } }, 0, out errors, ref owner));
+            client.AS_GetRecords("apply", -1, out count, 0, "", ref parameters, ref owner);
+            Assert.Equal(3, count);
         }
 
         [Fact]
@@ -146,6 +160,10 @@ namespace KNmPefnaBD.Tests
             Assert.Equal(new object[] { "select 1" }, dataOut);
             Assert.Equal(1, client.EjecutarSQL(new object[] { "" }, out dataOut, out error));
             Assert.Equal("Sentencia vacía", error);
+
+            DelayNextReplyPastTheTimeout();
+            Assert.Throws<COMException>(() => client.EjecutarSQL(new object[] { "update t set n = n + 1" }, out dataOut, out error));
+            Assert.Equal(0, client.EjecutarSQL(new object[] { "select 1" }, out dataOut, out error));
         }
 
         [Fact]
