@@ -14,7 +14,7 @@ namespace KNmPefnaBD
         /// <summary>
         /// Call this first. It creates the service channel that every other member uses.
         /// </summary>
-        void Set_Appserver(string valueA, string valueB);
+        void Set_Appserver(string hostPort, string serviceName);
         /// <summary>
         /// Its input is kept for automatic re-login after a dropped connection.
         /// </summary>

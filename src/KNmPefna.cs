@@ -33,8 +33,8 @@ namespace KNmPefnaBD
         /// Endpoint arguments from the last Set_Appserver, reused by InicializaServer to rebuild
         /// the channel.
         /// </summary>
-        private string g_valueA;
-        private string g_valueB;
+        private string g_hostPort;
+        private string g_serviceName;
         /// <summary>
         /// On a communication error it reconnects and retries once, and a second failure reaches COM
         /// as an unmapped exception. A service that processed the delta before the connection
@@ -573,22 +573,22 @@ namespace KNmPefnaBD
         /// </summary>
         private void InicializaServer()
         {
-            this.Set_Appserver(g_valueA, g_valueB);
+            this.Set_Appserver(g_hostPort, g_serviceName);
             if (this.ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
             {
                 throw new COMException(g_Txterror);
             }
         }
-        public void Set_Appserver(string valueA, string valueB)
+        public void Set_Appserver(string hostPort, string serviceName)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
+            g_hostPort = hostPort;
+            g_serviceName = serviceName;
             // Each call builds a new wrapper and channel. Any previous channel is aborted first.
             if (com != null)
             {
                 ((IClientChannel)com).Abort();
             }
-            com = new ServiceWrapper<ServiceReference.IKNmPefnaWCF>(valueA, valueB).Channel;
+            com = new ServiceWrapper<ServiceReference.IKNmPefnaWCF>(hostPort, serviceName).Channel;
         }
         private void OnChannelFaulted(object sender, EventArgs e)
         {

@@ -8,15 +8,14 @@ using System.ServiceModel.Description;
 namespace KactusDiscovery
 {
     /// <summary>
-    /// Opens a client channel of contract T to the application server at net.tcp://{valueA}/{valueB},
-    /// where valueA is its host:port and valueB its service name.
+    /// Opens a client channel of contract T to the application server at net.tcp://{hostPort}/{serviceName}.
     /// </summary>
     public class ServiceWrapper<T>
     {
-        public ServiceWrapper(string valueA, string valueB)
+        public ServiceWrapper(string hostPort, string serviceName)
         {
             var factory = new ChannelFactory<T>(new NetTcpBinding(SecurityMode.None),
-              new EndpointAddress("net.tcp://" + valueA + "/" + valueB));
+              new EndpointAddress("net.tcp://" + hostPort + "/" + serviceName));
             KnownTypesSerializerBehavior.Apply(factory.Endpoint);
             Channel = factory.CreateChannel();
         }
