@@ -77,7 +77,7 @@ namespace KNmPefnaBD
                 // The service may have applied the delta before the reply timed out, so the session
                 // is renewed and the delta is not sent again.
                 InicializaServer();
-                throw new COMException(aex.GetType().FullName + Message);
+                throw new COMException(aex.GetType().FullName + InactivityMessage);
             }
             catch (System.Exception ex)
             {
@@ -190,9 +190,8 @@ namespace KNmPefnaBD
             }
             catch (TimeoutException aex)
             {
-                // The fixed inactivity message in the Message field is appended instead of the
-                // exception's own text.
-                throw new COMException(aex.GetType().FullName + Message);
+                // The fixed InactivityMessage is appended instead of the exception's own text.
+                throw new COMException(aex.GetType().FullName + InactivityMessage);
             }
             catch (System.Exception e)
             {
@@ -219,7 +218,7 @@ namespace KNmPefnaBD
             }
             catch (TimeoutException aex)
             {
-                throw new COMException(aex.GetType().FullName + Message);
+                throw new COMException(aex.GetType().FullName + InactivityMessage);
             }
             catch (System.Exception e)
             {
@@ -244,7 +243,7 @@ namespace KNmPefnaBD
             }
             catch (TimeoutException aex)
             {
-                throw new COMException(aex.GetType().FullName + Message);
+                throw new COMException(aex.GetType().FullName + InactivityMessage);
             }
             catch (System.Exception e)
             {
@@ -269,7 +268,7 @@ namespace KNmPefnaBD
             }
             catch (TimeoutException aex)
             {
-                throw new COMException(aex.GetType().FullName + Message);
+                throw new COMException(aex.GetType().FullName + InactivityMessage);
             }
             catch (System.Exception e)
             {
@@ -295,7 +294,7 @@ namespace KNmPefnaBD
             }
             catch (TimeoutException aex)
             {
-                throw new COMException(aex.GetType().FullName + Message);
+                throw new COMException(aex.GetType().FullName + InactivityMessage);
             }
             catch (System.Exception e)
             {
@@ -373,11 +372,11 @@ namespace KNmPefnaBD
             }
             catch (CommunicationException e)
             {
-                throw new COMException(e.GetType().FullName + Message);
+                throw new COMException(e.GetType().FullName + InactivityMessage);
             }
             catch (TimeoutException aex)
             {
-                throw new COMException(aex.GetType().FullName + Message);
+                throw new COMException(aex.GetType().FullName + InactivityMessage);
             }
             catch (System.Exception ex)
             {
@@ -399,11 +398,11 @@ namespace KNmPefnaBD
             {
                     // Communication errors and timeouts here surface as the inactivity message,
                     // with no reconnect.
-                    throw new COMException(e.GetType().FullName + "  " + Message);
+                    throw new COMException(e.GetType().FullName + "  " + InactivityMessage);
             }
             catch (TimeoutException aex)
             {
-                    throw new COMException(aex.GetType().FullName + "  " + Message);
+                    throw new COMException(aex.GetType().FullName + "  " + InactivityMessage);
             }
             catch (System.Exception ex)
             {
@@ -423,11 +422,11 @@ namespace KNmPefnaBD
             }
             catch (CommunicationException e)
             {
-                    throw new COMException(e.GetType().FullName + "  " + Message);
+                    throw new COMException(e.GetType().FullName + "  " + InactivityMessage);
             }
             catch (TimeoutException aex)
             {
-                    throw new COMException(aex.GetType().FullName + "  " + Message);
+                    throw new COMException(aex.GetType().FullName + "  " + InactivityMessage);
             }
             catch (System.Exception ex)
             {
@@ -453,11 +452,11 @@ namespace KNmPefnaBD
             }
             catch (CommunicationException e)
             {
-                    throw new COMException(e.GetType().FullName + "  " + Message);
+                    throw new COMException(e.GetType().FullName + "  " + InactivityMessage);
             }
             catch (TimeoutException aex)
             {
-                    throw new COMException(aex.GetType().FullName + "  " + Message);
+                    throw new COMException(aex.GetType().FullName + "  " + InactivityMessage);
             }
             catch (System.Exception ex)
             {
@@ -479,11 +478,11 @@ namespace KNmPefnaBD
             }
             catch (CommunicationException e)
             {
-                    throw new COMException(e.GetType().FullName + "  " + Message);
+                    throw new COMException(e.GetType().FullName + "  " + InactivityMessage);
             }
             catch (TimeoutException aex)
             {
-                    throw new COMException(aex.GetType().FullName + "  " + Message);
+                    throw new COMException(aex.GetType().FullName + "  " + InactivityMessage);
             }
             catch (System.Exception ex)
             {
@@ -504,11 +503,11 @@ namespace KNmPefnaBD
             }
             catch (CommunicationException e)
             {
-                    throw new COMException(e.GetType().FullName + "  " + Message);
+                    throw new COMException(e.GetType().FullName + "  " + InactivityMessage);
             }
             catch (TimeoutException aex)
             {
-                    throw new COMException(aex.GetType().FullName + "  " + Message);
+                    throw new COMException(aex.GetType().FullName + "  " + InactivityMessage);
             }
             catch (System.Exception ex)
             {
@@ -550,7 +549,7 @@ namespace KNmPefnaBD
                 // The statement may have run before the reply timed out, so the session is renewed
                 // and the statement is not run again.
                 InicializaServer();
-                throw new COMException(aex.GetType().FullName + "  " + Message);
+                throw new COMException(aex.GetType().FullName + "  " + InactivityMessage);
             }
             catch (System.Exception ex)
             {
@@ -561,7 +560,7 @@ namespace KNmPefnaBD
         /// Fixed text appended to many reconnect and timeout errors in place of the original
         /// exception message.
         /// </summary>
-        private string Message = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
+        private string InactivityMessage = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
 
         public KNmPefna()
         {
