@@ -468,9 +468,7 @@ namespace KNmPefnaBD
         {
             try
             {
-                object[] pDataIN1 = (object[])pDataIN;
-                int intResultado = com.GenerarRMT(pDataIN1);
-                return intResultado;
+                return com.GenerarRMT((object[])pDataIN);
             }
             catch (FaultException ex)
             {
@@ -494,8 +492,7 @@ namespace KNmPefnaBD
         {
             try
             {
-                object[] pDataIN1 = (object[])pDataIN;
-                com.AsignaEmpresa(pDataIN1);
+                com.AsignaEmpresa((object[])pDataIN);
             }
             catch (FaultException ex)
             {
