@@ -396,13 +396,13 @@ namespace KNmPefnaBD
             }
             catch (CommunicationException e)
             {
-                    // Communication errors and timeouts here surface as the inactivity message,
-                    // with no reconnect.
-                    throw new COMException(e.GetType().FullName + "  " + InactivityMessage);
+                // Communication errors and timeouts here surface as the inactivity message,
+                // with no reconnect.
+                throw new COMException(e.GetType().FullName + "  " + InactivityMessage);
             }
             catch (TimeoutException aex)
             {
-                    throw new COMException(aex.GetType().FullName + "  " + InactivityMessage);
+                throw new COMException(aex.GetType().FullName + "  " + InactivityMessage);
             }
             catch (System.Exception ex)
             {
@@ -422,11 +422,11 @@ namespace KNmPefnaBD
             }
             catch (CommunicationException e)
             {
-                    throw new COMException(e.GetType().FullName + "  " + InactivityMessage);
+                throw new COMException(e.GetType().FullName + "  " + InactivityMessage);
             }
             catch (TimeoutException aex)
             {
-                    throw new COMException(aex.GetType().FullName + "  " + InactivityMessage);
+                throw new COMException(aex.GetType().FullName + "  " + InactivityMessage);
             }
             catch (System.Exception ex)
             {
@@ -452,11 +452,11 @@ namespace KNmPefnaBD
             }
             catch (CommunicationException e)
             {
-                    throw new COMException(e.GetType().FullName + "  " + InactivityMessage);
+                throw new COMException(e.GetType().FullName + "  " + InactivityMessage);
             }
             catch (TimeoutException aex)
             {
-                    throw new COMException(aex.GetType().FullName + "  " + InactivityMessage);
+                throw new COMException(aex.GetType().FullName + "  " + InactivityMessage);
             }
             catch (System.Exception ex)
             {
@@ -476,11 +476,11 @@ namespace KNmPefnaBD
             }
             catch (CommunicationException e)
             {
-                    throw new COMException(e.GetType().FullName + "  " + InactivityMessage);
+                throw new COMException(e.GetType().FullName + "  " + InactivityMessage);
             }
             catch (TimeoutException aex)
             {
-                    throw new COMException(aex.GetType().FullName + "  " + InactivityMessage);
+                throw new COMException(aex.GetType().FullName + "  " + InactivityMessage);
             }
             catch (System.Exception ex)
             {
@@ -500,11 +500,11 @@ namespace KNmPefnaBD
             }
             catch (CommunicationException e)
             {
-                    throw new COMException(e.GetType().FullName + "  " + InactivityMessage);
+                throw new COMException(e.GetType().FullName + "  " + InactivityMessage);
             }
             catch (TimeoutException aex)
             {
-                    throw new COMException(aex.GetType().FullName + "  " + InactivityMessage);
+                throw new COMException(aex.GetType().FullName + "  " + InactivityMessage);
             }
             catch (System.Exception ex)
             {
